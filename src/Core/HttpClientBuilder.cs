@@ -103,6 +103,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
       // Header names must be valid request headers; content headers added here throw.
       foreach (var h in _headers)
         Request.Headers.Add(h.Key, h.Value);
+      if (_cookies.Any())
+        Request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => c.Key + "=" + c.Value)));
 
       if (_bodyData != null)
       {

@@ -123,7 +123,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
             try
             {
                 var (response, meta) = await CallService(request).ConfigureAwait(false);
-                // metaInfo is never assigned in this method, so Meta stays null even on success.
+                metaInfo = meta;
                 var result = new JsonApiResult<byte[]>
                 {
                     IsSucceeded = true,

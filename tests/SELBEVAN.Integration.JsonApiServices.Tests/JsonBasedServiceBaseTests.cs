@@ -29,7 +29,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
     {
       var service = Service(out _, TestCaller.Config(TestCaller.Api.Port, "api/v1"));
       var request = service.Request(HttpMethod.Get, "items")
-        .AddParams(new QueryParam("q", "1"), new HeaderParam("X-Trace", "t1"))
+        .AddParams(new QueryParam("q", "1"), new HeaderParam("X-Trace", "t1"), new CookieParam("session", "s1"), new CookieParam("lang", "en"))
         .AddAcceptType("application/json")
         .SetBasicAuthCredentials(new BasicAuthCredentials("user", "pass"));
 
@@ -40,6 +40,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
       Assert.Equal("GET", result.Data.Method);
       Assert.Equal("/api/v1/items?q=1", result.Data.Path);
       Assert.Equal("t1", result.Data.Headers["X-Trace"]);
+      Assert.Equal("session=s1; lang=en", result.Data.Headers["Cookie"]);
       Assert.Equal("application/json", result.Data.Headers["Accept"]);
       Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pass")), result.Data.Headers["Authorization"]);
       Assert.Equal(HttpStatusCode.OK, result.Meta.Code);
@@ -144,6 +145,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
       var result = await service.Download(service.Request(HttpMethod.Get, "files/report.json"));
 
       Assert.True(result.IsSucceeded);
+      Assert.Equal(HttpStatusCode.OK, result.Meta.Code);
+      Assert.Equal(Encoding.UTF8.GetBytes(result.Meta.RawContent), result.Data);
       Assert.Contains("\"path\":\"/files/report.json\"", Encoding.UTF8.GetString(result.Data));
     }
   }
