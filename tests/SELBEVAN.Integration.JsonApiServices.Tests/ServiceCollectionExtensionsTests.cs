@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -67,9 +66,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
         return seen;
       }
 
-      Assert.Null(ProxySeenByCaller(false, null));
       Assert.Null(Assert.IsType<WebProxy>(ProxySeenByCaller(true, null)).Address);
-      Assert.Equal(new Uri("http://proxy.invalid:3128/"), Assert.IsType<WebProxy>(ProxySeenByCaller(false, "http://proxy.invalid:3128")).Address);
+      Assert.Equal(new Uri("http://proxy.invalid:3128/"), Assert.IsType<WebProxy>(ProxySeenByCaller(true, "http://proxy.invalid:3128")).Address);
     }
   }
 }

@@ -16,7 +16,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Core.Results
       return new ServiceError
       {
         Exception = exception,
-        Message = exception?.Message,
+        Message = exception.Message,
         StatusCode = meta?.Code
       };
     }
