@@ -145,11 +145,11 @@ namespace SELBEVAN.Integration.JsonApiServices
         .ConfigurePrimaryHttpMessageHandler(() =>
         {
           var handler = new HttpClientHandler();
-          // Null DefaultProxy keeps the handler's platform default; false disables proxying; true
-          // sets an empty WebProxy with no address.
-          if (config.DefaultProxy == false)
+          // Null or true DefaultProxy keeps the handler's platform default (the system proxy); false
+          // sets an empty WebProxy with no address, so requests go direct.
+          if (config.DefaultProxy == true)
             handler.Proxy = null;
-          else if (config.DefaultProxy == true)
+          else if (config.DefaultProxy == false)
             handler.Proxy = new WebProxy();
 
           // An explicit proxy address overrides whatever DefaultProxy chose above.

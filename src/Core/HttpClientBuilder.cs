@@ -111,13 +111,13 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
         string serializedBody = SerializeBody();
         var ctIsEmpty = string.IsNullOrWhiteSpace(_contentType);
         var encIsNull = _encoding == null;
-        // Content type without an encoding is dropped and the default text/plain type is used.
+        // Without a content type MediaType is used; without an encoding, UTF-8.
         if (!ctIsEmpty && !encIsNull)
           Request.Content = new StringContent(serializedBody, _encoding, _contentType);
         else if (!encIsNull && ctIsEmpty)
-          Request.Content = new StringContent(serializedBody, _encoding);
+          Request.Content = new StringContent(serializedBody, _encoding, MediaType);
         else
-          Request.Content = new StringContent(serializedBody);
+          Request.Content = new StringContent(serializedBody, Encoding.UTF8, ctIsEmpty ? MediaType : _contentType);
       }
 
       #endregion Construct Request

@@ -61,6 +61,9 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
         .AddParam(new BodyParam(new { Id = 5 }, body => "id=5")));
       var plain = await service.Execute<Echo>(service.Request(HttpMethod.Post, "orders")
         .AddParam(new BodyParam(7, body => null)));
+      var noEncoding = await service.Execute<Echo>(service.Request(HttpMethod.Post, "orders")
+        .SetContentType("application/merge-patch+json", null)
+        .AddParam(new BodyParam(new { Id = 5 })));
 
       Assert.Equal("{\"Id\":5,\"Name\":\"n\"}", json.Data.Body);
       Assert.Equal("application/json; charset=utf-8", json.Data.Headers["Content-Type"]);
@@ -68,7 +71,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
       Assert.Equal("id=5", form.Data.Body);
       Assert.Equal("application/x-www-form-urlencoded; charset=us-ascii", form.Data.Headers["Content-Type"]);
       Assert.Equal("7", plain.Data.Body);
-      Assert.Equal("text/plain; charset=utf-8", plain.Data.Headers["Content-Type"]);
+      Assert.Equal("application/json; charset=utf-8", plain.Data.Headers["Content-Type"]);
+      Assert.Equal("application/merge-patch+json; charset=utf-8", noEncoding.Data.Headers["Content-Type"]);
     }
 
     [Fact]

@@ -66,7 +66,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Tests
         return seen;
       }
 
-      Assert.Null(Assert.IsType<WebProxy>(ProxySeenByCaller(true, null)).Address);
+      Assert.Null(ProxySeenByCaller(true, null));
+      Assert.Null(Assert.IsType<WebProxy>(ProxySeenByCaller(false, null)).Address);
       Assert.Equal(new Uri("http://proxy.invalid:3128/"), Assert.IsType<WebProxy>(ProxySeenByCaller(true, "http://proxy.invalid:3128")).Address);
     }
   }
