@@ -157,10 +157,10 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
                 {
                     // The builder is disposed when the block exits, after the response is read
                     // into meta but before callers use the returned response.
-                    using (var httpClient = new HttpClientBuilder(HttpClientFactory, Config, GetType().Name, request))
+                    using (var httpClientBuilder = new HttpClientBuilder(HttpClientFactory, Config, GetType().Name, request))
                     {
-                        httpRequest = httpClient.Request;
-                        var httpResponse = await httpClient.Client.SendAsync(httpRequest);
+                        httpRequest = httpClientBuilder.Request;
+                        var httpResponse = await httpClientBuilder.Client.SendAsync(httpRequest);
 
                         var meta = await GetMetaInfo(httpResponse);
 

@@ -65,8 +65,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Logging
       {
         string resp;
         // Reads the failed server response body so it appears in the log.
-        using (var stream = new StreamReader(ex.Response.GetResponseStream()))
-          resp = stream.ReadToEnd();
+        using (var reader = new StreamReader(ex.Response.GetResponseStream()))
+          resp = reader.ReadToEnd();
 
         var scope = new Dictionary<string, object>();
         await scope.AddHttpRequestLoggingFields(request);

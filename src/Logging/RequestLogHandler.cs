@@ -29,28 +29,26 @@ namespace SELBEVAN.Integration.JsonApiServices.Logging
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request,
       CancellationToken cancellationToken)
     {
-      bool errorOccured = false;
+      bool shouldLogRequest = false;
       HttpResponseMessage response = null;
       Stopwatch stopwatch = new Stopwatch();
       try
       {
           stopwatch.Start();
           response = await base.SendAsync(request, cancellationToken);
-          // Despite the name, the flag means "should log", driven by the condition, not by
-          // failure.
-          errorOccured = _shouldLog(response);
+          shouldLogRequest = _shouldLog(response);
       }
       catch (Exception)
       {
         // On exceptions the response is null, so only request fields and elapsed time are logged
         // before rethrowing.
-        errorOccured = true;
+        shouldLogRequest = true;
         throw;
       }
       finally
       {
         stopwatch.Stop();
-        if (errorOccured) // if we need to log something
+        if (shouldLogRequest)
         {
           var scope = new System.Collections.Generic.Dictionary<string, object>();
           await scope.AddHttpRequestLoggingFields(request);
