@@ -90,7 +90,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
       {
         var authenticationString = $"{_basicAuthCredentials.Login}:{_basicAuthCredentials.Password}";
         // ASCII encoding turns non-ASCII login or password characters into question marks.
-        var base64EncodedAuthenticationString = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(authenticationString));
+        var base64EncodedAuthenticationString = Convert.ToBase64String(Encoding.ASCII.GetBytes(authenticationString));
         Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", base64EncodedAuthenticationString);
       }
       #endregion Construct Client
@@ -138,9 +138,8 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
         qs = "?" + string.Join("&",
                _queryParams.Select(kvp => kvp.Key + "=" + kvp.Value));
 
-      // qs is never null, so the slash fallback never applies; with no params and a null path the
-      // URI is empty and the base address alone is used.
-      return new Uri(_requestPath + (qs ?? "/"), UriKind.Relative);
+      // With no params and a null path the URI is empty and the base address alone is used.
+      return new Uri(_requestPath + qs, UriKind.Relative);
     }
 
     /// <summary>

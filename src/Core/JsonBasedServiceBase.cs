@@ -5,9 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using SELBEVAN.Integration.JsonApiServices.Core.Results;
-using SELBEVAN.Integration.JsonApiServices.Core.RequestParams;
 using SELBEVAN.Integration.JsonApiServices.Logging;
-using Microsoft.Extensions.Logging;
 
 namespace SELBEVAN.Integration.JsonApiServices.Core
 {
@@ -124,7 +122,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
             {
                 var (response, meta) = await CallService(request).ConfigureAwait(false);
                 metaInfo = meta;
-                var result = new JsonApiResult<byte[]>
+                return new JsonApiResult<byte[]>
                 {
                     IsSucceeded = true,
                     IsSuccessStatusCode = response.IsSuccessStatusCode,
@@ -132,8 +130,6 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
                     Meta = metaInfo,
                     Data = await response.Content.ReadAsByteArrayAsync()
                 };
-
-                return result;
             }
             catch (Exception ex)
             {

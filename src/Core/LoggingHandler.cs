@@ -3,7 +3,6 @@ using System.Text;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Threading;
-using Microsoft.Extensions.Logging;
 
 namespace SELBEVAN.Integration.JsonApiServices.Core
 {

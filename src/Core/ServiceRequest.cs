@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
@@ -181,7 +180,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Core
             // any earlier certificate is kept.
             if (!string.IsNullOrEmpty(certificateInfo?.File))
             {
-                if (!string.IsNullOrEmpty(certificateInfo?.Password))
+                if (!string.IsNullOrEmpty(certificateInfo.Password))
                 {
                     _x509certificate = new X509Certificate2(certificateInfo.File, certificateInfo.Password);
                 }

@@ -24,11 +24,11 @@ namespace SELBEVAN.Integration.JsonApiServices.Logging
       {
         // The whole message object is stored, so the headers appear only as the logger formats it.
         scope["jsonApiLog_requestHeaders"] = httpRequest;
-        scope["jsonApiLog_requestUrl"] = httpRequest?.RequestUri;
+        scope["jsonApiLog_requestUrl"] = httpRequest.RequestUri;
         // Reading the body buffers the content; for a large or streamed body this happens on every
         // logged request.
         if (httpRequest.Content != null)
-          scope["jsonApiLog_requestBody"] = await httpRequest?.Content?.ReadAsStringAsync();
+          scope["jsonApiLog_requestBody"] = await httpRequest.Content.ReadAsStringAsync();
       }
       return scope;
     }
@@ -46,7 +46,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Logging
       {
         // As with requests, the full response object is stored under the headers key.
         scope["jsonApiLog_responseHeaders"] = httpResponse;
-        scope["jsonApiLog_responseCode"] = httpResponse?.StatusCode;
+        scope["jsonApiLog_responseCode"] = httpResponse.StatusCode;
         if (httpResponse.Content != null)
           scope["jsonApiLog_responseBody"] = await httpResponse.Content.ReadAsStringAsync();
       }
