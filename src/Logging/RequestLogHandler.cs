@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Threading;
@@ -50,7 +51,7 @@ namespace SELBEVAN.Integration.JsonApiServices.Logging
         stopwatch.Stop();
         if (shouldLogRequest)
         {
-          var scope = new System.Collections.Generic.Dictionary<string, object>();
+          var scope = new Dictionary<string, object>();
           await scope.AddHttpRequestLoggingFields(request);
           await scope.AddHttpResponseLoggingFields(response);
           // Elapsed time covers the whole downstream send, including any inner handlers.
